@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using VisualStudioStandIn;
 using Xunit;
@@ -84,7 +85,7 @@ EndGlobal
     public void CollapseAllProjects_CollapsesThem_AndLeavesANestedProjectAsItWas()
     {
       _Run(CmdIDs.cmdidExpandAllProjects);
-      _vs.Explorer.ExpandItem(_solution.Items[3].Project, 0xFFFFFFFE, EXPANDFLAGS.EXPF_ExpandFolder);
+      _vs.Explorer.ExpandItem(_solution.Items[3].Project, VSConstants.VSITEMID_ROOT, EXPANDFLAGS.EXPF_ExpandFolder);
       _Run(CmdIDs.cmdidCollapseAllProjects);
       _AssertTree("A collapsed", "B collapsed", "F collapsed", "  C expanded", "E collapsed");
     }
