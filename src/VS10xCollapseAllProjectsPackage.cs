@@ -127,10 +127,9 @@ namespace SyvoRix.VS10X.CollapseAllProjects
             _InitData();
 
             // Start from root
-            const uint VSITEMID_ROOT = 0xFFFFFFFE;
             // Walks the solution from its root; only the nodes one level below the solution are
             // expanded, not their contents.
-            _EnumHierarchyItems(_hierData, VSITEMID_ROOT, 0, true, false, true);
+            _EnumHierarchyItems(_hierData, VSConstants.VSITEMID_ROOT, 0, true, false, true);
         }
 
         private void MenuCommandCallbackCollapseAll(object caller, EventArgs args)
@@ -144,10 +143,9 @@ namespace SyvoRix.VS10X.CollapseAllProjects
             _InitData();
 
             // Start from root
-            const uint VSITEMID_ROOT = 0xFFFFFFFE;
             // Same walk as expand, differing only in the last argument, so the two commands visit
             // identical nodes.
-            _EnumHierarchyItems(_hierData, VSITEMID_ROOT, 0, true, false, false);
+            _EnumHierarchyItems(_hierData, VSConstants.VSITEMID_ROOT, 0, true, false, false);
         }
 
         #endregion
