@@ -87,12 +87,12 @@ namespace SyvoRix.VS10X.CollapseAllProjects
                 if (GetService(typeof(IMenuCommandService)) is OleMenuCommandService mcs)
                 {
                     // expand all projects
-                    CommandID menuCommandID = new CommandID(Guids.guidCollapseAllProjPkgCmdSet, (int)CmdIDs.cmdidExpandAllProjects);
+                    CommandID menuCommandID = new CommandID(Guids.guidCollapseAllProjPkgCmdSet, CmdIDs.cmdidExpandAllProjects);
                     OleMenuCommand menuItem = new OleMenuCommand(MenuCommandCallbackExpandAll, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     // collapse all projects
-                    menuCommandID = new CommandID(Guids.guidCollapseAllProjPkgCmdSet, (int)CmdIDs.cmdidCollapseAllProjects);
+                    menuCommandID = new CommandID(Guids.guidCollapseAllProjPkgCmdSet, CmdIDs.cmdidCollapseAllProjects);
                     menuItem = new OleMenuCommand(MenuCommandCallbackCollapseAll, menuCommandID);
                     mcs.AddCommand(menuItem);
                 }
