@@ -168,7 +168,7 @@ namespace SyvoRix.VS10X.CollapseAllProjects
             IVsWindowFrame windFrame = null;
             try
             {
-                Guid guidWindowType = new Guid("{3AE79031-E1BC-11D0-8F78-00A0C9110057}");
+                Guid guidWindowType = VSConstants.StandardToolWindows.SolutionExplorer;
                 // ThrowOnFailure turns a failed HRESULT into an exception, which the empty catch
                 // swallows, leaving _hierWindow null.
                 ErrorHandler.ThrowOnFailure(shell.FindToolWindow(0u, ref guidWindowType, out windFrame));

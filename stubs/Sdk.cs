@@ -13,6 +13,11 @@ namespace Microsoft.VisualStudio
     public const int E_FAIL = unchecked((int)0x80004005);
     public const uint VSITEMID_NIL = 0xFFFFFFFF;
     public const uint VSITEMID_ROOT = 0xFFFFFFFE;
+
+    public static class StandardToolWindows
+    {
+      public static readonly Guid SolutionExplorer = new Guid("{3AE79031-E1BC-11D0-8F78-00A0C9110057}");
+    }
   }
 
   public static class ErrorHandler

@@ -50,7 +50,7 @@ namespace VisualStudioStandIn
     /// </summary>
     public int FindToolWindow(uint grfFTW, ref Guid rguidPersistenceSlot, out IVsWindowFrame ppWindowFrame)
     {
-      ppWindowFrame = rguidPersistenceSlot == SolutionExplorer.PersistenceGuid ? Explorer : null;
+      ppWindowFrame = rguidPersistenceSlot == VSConstants.StandardToolWindows.SolutionExplorer ? Explorer : null;
       return ppWindowFrame == null ? VSConstants.E_FAIL : VSConstants.S_OK;
     }
   }
@@ -165,7 +165,6 @@ namespace VisualStudioStandIn
   /// </summary>
   public class SolutionExplorer : IVsWindowFrame, IVsUIHierarchyWindow
   {
-    public static readonly Guid PersistenceGuid = new Guid("{3AE79031-E1BC-11D0-8F78-00A0C9110057}");
     private readonly Dictionary<(IVsUIHierarchy, uint), bool> _expanded = new Dictionary<(IVsUIHierarchy, uint), bool>();
 
     public int GetProperty(int propid, out object pvar)
